@@ -87,7 +87,7 @@ namespace XnaTest
         [Fact]
         public void BackButtonOfPlayerOneExits()
         {
-            // Run() deletes the GL contexts of games disposed before it, which SDL has closed since.
+            // Run() deletes the GL contexts of games disposed before it, and that crashes in Mesa.
             FieldInfo contexts = typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static);
             ((List<IntPtr>)contexts.GetValue(null)).Clear();
 
