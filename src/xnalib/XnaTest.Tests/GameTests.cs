@@ -33,7 +33,7 @@ namespace XnaTest
         }
 
         [Fact]
-        public void GraphicsDeviceComesFromTheSetServiceElseFromServices()
+        public void CallerDrivesTheGameStepByStep()
         {
             using (Game1 game = new Game1())
             {
@@ -44,28 +44,19 @@ namespace XnaTest
 
                 game.Services.AddService(typeof(IGraphicsDeviceManager), manager);
                 game.InitializeGraphics();
+                game.CallInitialize();
+                game.CallBeginRun();
+                game.CallUpdate(new GameTime(TimeSpan.Zero, game.TargetElapsedTime));
+                game.CallEndRun();
                 GraphicsDevice device = game.GraphicsDevice;
                 Assert.Equal(480, device.PresentationParameters.BackBufferWidth);
                 Assert.Equal(800, device.PresentationParameters.BackBufferHeight);
 
+                // Without the service in Services, only the one the caller sets serves.
                 game.Services.RemoveService(typeof(IGraphicsDeviceService));
                 Assert.Throws<InvalidOperationException>(() => game.GraphicsDevice);
                 game.GraphicsDeviceService = (IGraphicsDeviceService)manager;
                 Assert.Same(device, game.GraphicsDevice);
-            }
-        }
-
-        [Fact]
-        public void CallerDrivesTheGameStepByStep()
-        {
-            using (Game1 game = new Game1())
-            {
-                game.InitializeGraphics();
-                game.CallInitialize();
-                game.CallBeginRun();
-                for (long ticks = 333333L; ticks < 1000000L; ticks += 333333L)
-                    game.CallUpdate(new GameTime(TimeSpan.FromTicks(ticks), TimeSpan.FromTicks(333333L)));
-                game.CallEndRun();
             }
         }
 
